@@ -1,0 +1,37 @@
+using SendGrid;
+using SendGrid.Helpers.Mail;
+using System;
+using System.Configuration;
+using System.Threading.Tasks;
+using LanveVo.model;
+
+namespace LanveVo.model
+{
+    /// <summary>
+    /// Sends one templated mail per call. The API key and sender are read from app settings when
+    /// the object is created.
+    /// </summary>
+    class SendGrid
+    {
+
+        private string _apiKey = ConfigurationManager.AppSettings["SendGridApiKey"];
+        public string fromEmail = ConfigurationManager.AppSettings["FromEmailAddress"];
+        public string fromName = ConfigurationManager.AppSettings["FromEmailName"];
+
+        public async Task SendEmail(Customer customer, string email, string templateId)
+        {
+            // A new client is created for each message.
+            var client = new SendGridClient(_apiKey);
+
+            var from = new EmailAddress(fromEmail,fromName);
+            var to = new EmailAddress(email, customer.FirstName+" "+customer.LastName);
+
+            // The whole Customer object, including its lists, is passed as the template data.
+            var msg = MailHelper.CreateSingleTemplateEmail(from, to, templateId, customer);
+
+            // The response is not checked, so a rejected send shows up as a sent mail in the
+            // caller's summary.
+            await client.SendEmailAsync(msg);
+        }
+    }
+}
