@@ -16,7 +16,7 @@ namespace LanveVo.repository
         /// Re-entrancy guard. Setting AllSelected changes customers, and changing a customer
         /// recomputes AllSelected; the flag stops that loop.
         /// </summary>
-        private bool _allSelectedChanging;
+        protected bool _allSelectedChanging;
 
         private bool? _allSelected;
 

@@ -68,10 +68,11 @@ namespace LanveVo.repository
                 finally
                 {
                     reader.Close();
-                    // This runs before handlers are attached, so it does not go through the
-                    // customers. It only marks the state as all selected, even if some customers
-                    // were left unselected above.
+                    // The guard keeps this from going through the customers. It only marks the
+                    // state as all selected, even if some customers were left unselected above.
+                    _allSelectedChanging = true;
                     this.AllSelected = true;
+                    _allSelectedChanging = false;
                     foreach (Customer customer in Customers)
                     {
                         customer.PropertyChanged += this.CustomerOnPropertyChanged;
