@@ -15,13 +15,15 @@ namespace LanveVo.model
     {
 
         private string _apiKey = ConfigurationManager.AppSettings["SendGridApiKey"];
+        // Null, when the setting is absent, means SendGrid's own service.
+        private string _host = ConfigurationManager.AppSettings["SendGridHost"];
         public string fromEmail = ConfigurationManager.AppSettings["FromEmailAddress"];
         public string fromName = ConfigurationManager.AppSettings["FromEmailName"];
 
         public async Task SendEmail(Customer customer, string email, string templateId)
         {
             // A new client is created for each message.
-            var client = new SendGridClient(_apiKey);
+            var client = new SendGridClient(_apiKey, _host);
 
             var from = new EmailAddress(fromEmail,fromName);
             var to = new EmailAddress(email, customer.FirstName+" "+customer.LastName);
