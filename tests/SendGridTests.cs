@@ -1,0 +1,37 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using LanveVo.model;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LanveVo.Tests
+{
+    public class SendGridTests
+    {
+        /// <summary>
+        /// Sends through the SendGrid stand-in, which the test script starts with the outbox
+        /// folder named in SENDGRID_OUTBOX.
+        /// </summary>
+        [Fact]
+        public async Task SendEmailPostsTheTemplateWithTheCustomerAsItsData()
+        {
+            string address = Guid.NewGuid() + "@example.com";
+            string templateId = ConfigurationManager.AppSettings["SendGridInstallTemplateId"];
+            var customer = new Customer { FirstName = "Ann", LastName = "Lee" };
+            customer.Equipment.Add(new Equipment { Serial = "SN-42" });
+
+            await new model.SendGrid().SendEmail(customer, address, templateId);
+
+            var sent = Directory.GetFiles(Environment.GetEnvironmentVariable("SENDGRID_OUTBOX"))
+                .Select(file => JObject.Parse(File.ReadAllText(file)))
+                .Where(message => (string)message["personalizations"][0]["to"][0]["email"] == address);
+            var data = Assert.Single(sent)["personalizations"][0]["dynamic_template_data"];
+            Assert.Equal(templateId, (string)Assert.Single(sent)["template_id"]);
+            Assert.Equal("Ann", (string)data["FirstName"]);
+            Assert.Equal("SN-42", (string)data["Equipment"][0]["Serial"]);
+        }
+    }
+}
