@@ -27,9 +27,10 @@ namespace LanveVo.Tests
 
             var sent = Directory.GetFiles(Environment.GetEnvironmentVariable("SENDGRID_OUTBOX"))
                 .Select(file => JObject.Parse(File.ReadAllText(file)))
-                .Where(message => (string)message["personalizations"][0]["to"][0]["email"] == address);
-            var data = Assert.Single(sent)["personalizations"][0]["dynamic_template_data"];
-            Assert.Equal(templateId, (string)Assert.Single(sent)["template_id"]);
+                .Where(mail => (string)mail["personalizations"][0]["to"][0]["email"] == address);
+            var message = Assert.Single(sent);
+            var data = message["personalizations"][0]["dynamic_template_data"];
+            Assert.Equal(templateId, (string)message["template_id"]);
             Assert.Equal("Ann", (string)data["FirstName"]);
             Assert.Equal("SN-42", (string)data["Equipment"][0]["Serial"]);
         }
