@@ -63,7 +63,6 @@ namespace Microsoft.Office.Interop.Excel
     {
         public object this[object row, object column]
         {
-            get { return TryGetValue(((int)row, (int)column), out var value) ? value : null; }
             set { this[((int)row, (int)column)] = value; }
         }
     }
