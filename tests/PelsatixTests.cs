@@ -48,17 +48,20 @@ namespace LanveVo.Tests
         {
             var day = new DateTime(2020, 3, 5);
             AddCustomer("I1", "ann@example.com");
-            AddCustomer("I2", "no address");
+            Insert("INSERT INTO Customer VALUES (@p0, NULL, NULL)", "I2");
+            Insert("INSERT INTO Location VALUES (@p0, @p1, @p2)", "I2", "1", "no address");
             AddEquipment("I1", day.AddHours(9));
             AddEquipment("I1", day.AddHours(22));
             AddEquipment("I1", day.AddDays(1));
             AddEquipment("I2", day);
+            Insert("INSERT INTO Equip VALUES (@p0, @p1, NULL, NULL, NULL, NULL, @p2, NULL)", "I2", "1", day.AddHours(1));
 
             var viewModel = new EquipmentCustomerViewModel();
             viewModel.getCustomersForInstallDateRange(day, day.AddHours(23));
 
             Assert.Equal(new[] { "I1", "I2" }, viewModel.Customers.Select(customer => customer.CustNo));
             Assert.Equal(2, viewModel.Customers[0].Equipment.Count);
+            Assert.Equal(2, viewModel.Customers[1].Equipment.Count);
             Assert.True(viewModel.Customers[0].SendEmail);
             Assert.False(viewModel.Customers[1].SendEmail);
             Assert.True(viewModel.AllSelected);
@@ -90,11 +93,12 @@ namespace LanveVo.Tests
             AddService("S1", day.AddHours(10), "2", "HIST");
             AddService("S1", day.AddHours(10), "x", "REP");
             AddService("S1", day.AddHours(10), "1", "REP");
+            Insert("INSERT INTO ViewListHistory VALUES (@p0, @p1, @p2, NULL, NULL, @p3, NULL, NULL)", "S1", "1", day.AddHours(11), "REP");
 
             var viewModel = new ServiceCustomerViewModel();
             viewModel.getCustomersForServiceDateRange(day, day.AddHours(23));
 
-            Assert.Equal(new[] { 1, 3, 0 }, viewModel.Customers.Single().Services.Select(service => service.LineID));
+            Assert.Equal(new[] { 0, 1, 3, 0 }, viewModel.Customers.Single().Services.Select(service => service.LineID));
         }
     }
 }

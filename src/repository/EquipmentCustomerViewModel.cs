@@ -50,15 +50,14 @@ namespace LanveVo.repository
                             // one is added after the loop.
                             if (CustNo != "")
                                 Customers.Add(cust);
-                            cust = new model.Customer { SendEmail = true, CustNo = (string)reader["CustNo"], FirstName = (string)reader["FirstName"], LastName = (string)reader["LastName"], EmailAddress = reader["EmailAddress"] as string };
+                            cust = new model.Customer { SendEmail = true, CustNo = (string)reader["CustNo"], FirstName = reader["FirstName"] as string, LastName = reader["LastName"] as string, EmailAddress = reader["EmailAddress"] as string };
                             // A customer with no email or an invalid email is loaded but left
                             // unselected.
                             if (cust.EmailAddress == null || !cust.IsValidEmail())
                                 cust.SendEmail = false;
                         }
-                        // The casts throw on a database NULL in any of these columns, which ends
-                        // the load partway through.
-                        Equipment equip = new Equipment { Type = (string)reader["Type"], Mfg = (string)reader["Mfg"], Model = (string)reader["Model"], Notes = (string)reader["Notes"], Install = (DateTime)reader["Install"], Serial = (string)reader["Serial"] };
+                        // A database NULL in a text column becomes null.
+                        Equipment equip = new Equipment { Type = reader["Type"] as string, Mfg = reader["Mfg"] as string, Model = reader["Model"] as string, Notes = reader["Notes"] as string, Install = (DateTime)reader["Install"], Serial = reader["Serial"] as string };
                         cust.Equipment.Add(equip);
                         CustNo = c;
                     }

@@ -49,14 +49,14 @@ namespace LanveVo.repository
                         {
                             if (CustNo != "")
                                 Customers.Add(cust);
-                            cust = new model.Customer { SendEmail = true, CustNo = (string)reader["CustNo"], FirstName = (string)reader["FirstName"], LastName = (string)reader["LastName"], EmailAddress = reader["EmailAddress"] as string };
+                            cust = new model.Customer { SendEmail = true, CustNo = (string)reader["CustNo"], FirstName = reader["FirstName"] as string, LastName = reader["LastName"] as string, EmailAddress = reader["EmailAddress"] as string };
                             if (cust.EmailAddress == null || !cust.IsValidEmail())
                                 cust.SendEmail = false;
                         }
                         int line_id;
-                        // A LineID that is not numeric becomes 0 rather than failing the load.
-                        int.TryParse((string)reader["LineID"], out line_id);
-                        Service serv = new Service { HistoryDate = (DateTime)reader["HistoryDate"], Reference = (string)reader["Reference"], Description = (string)reader["Description"], Department = (string)reader["Department"], LineID = line_id, HistoryCode = (string)reader["HistoryCode"] };
+                        // A LineID that is NULL or not numeric becomes 0 rather than failing the load.
+                        int.TryParse(reader["LineID"] as string, out line_id);
+                        Service serv = new Service { HistoryDate = (DateTime)reader["HistoryDate"], Reference = reader["Reference"] as string, Description = reader["Description"] as string, Department = reader["Department"] as string, LineID = line_id, HistoryCode = (string)reader["HistoryCode"] };
                         cust.Services.Add(serv);
                         CustNo = c;
                     }
