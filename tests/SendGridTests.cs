@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using LanveVo.model;
 using Newtonsoft.Json.Linq;
@@ -33,6 +34,8 @@ namespace LanveVo.Tests
             Assert.Equal(templateId, (string)message["template_id"]);
             Assert.Equal("Ann", (string)data["FirstName"]);
             Assert.Equal("SN-42", (string)data["Equipment"][0]["Serial"]);
+            // A customer ticked by hand with no address is refused by the service.
+            await Assert.ThrowsAsync<HttpRequestException>(() => new model.SendGrid().SendEmail(customer, null, templateId));
         }
     }
 }

@@ -2,6 +2,7 @@ using SendGrid;
 using SendGrid.Helpers.Mail;
 using System;
 using System.Configuration;
+using System.Net.Http;
 using System.Threading.Tasks;
 using LanveVo.model;
 
@@ -31,9 +32,10 @@ namespace LanveVo.model
             // The whole Customer object, including its lists, is passed as the template data.
             var msg = MailHelper.CreateSingleTemplateEmail(from, to, templateId, customer);
 
-            // The response is not checked, so a rejected send shows up as a sent mail in the
-            // caller's summary.
-            await client.SendEmailAsync(msg);
+            // A refused send throws, so the caller does not list the customer as mailed.
+            var response = await client.SendEmailAsync(msg);
+            if (!response.IsSuccessStatusCode)
+                throw new HttpRequestException("SendGrid refused the mail to " + email + ": " + response.StatusCode);
         }
     }
 }
