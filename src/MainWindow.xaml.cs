@@ -98,10 +98,9 @@ namespace LanveVo
             // An empty picker falls back to the current time, not to midnight.
             DateTime start = startDate.SelectedDate ?? DateTime.Now;
             DateTime end = endDate.SelectedDate ?? DateTime.Now;
-            // Pickers give midnight, so adding 23 hours makes the end inclusive up to 23:00 of
-            // that day. For example, 5 March becomes 5 March 23:00, and rows after 23:00 are left
-            // out.
-            equipmentCustomerViewModel.getCustomersForInstallDateRange(start, end.AddHours(23.00));
+            // Pickers give midnight, so the end becomes the last time SQL Server's datetime holds
+            // on that day. For example, 5 March becomes 5 March 23:59:59.997.
+            equipmentCustomerViewModel.getCustomersForInstallDateRange(start, end.AddDays(1).AddMilliseconds(-3));
         }
         /// <summary>
         /// This handler and the other select-all handlers set SendEmail on every loaded customer of
@@ -126,8 +125,8 @@ namespace LanveVo
         {
             DateTime start = serviceStartDate.SelectedDate ?? DateTime.Now;
             DateTime end = serviceEndDate.SelectedDate ?? DateTime.Now;
-            // Same 23-hour end extension as the installations refresh.
-            serviceCustomerViewModel.getCustomersForServiceDateRange(start, end.AddHours(23.00));
+            // Same end of day as the installations refresh.
+            serviceCustomerViewModel.getCustomersForServiceDateRange(start, end.AddDays(1).AddMilliseconds(-3));
         }
 
         private void chkServiceSelectAll_Checked(object sender, RoutedEventArgs e)
