@@ -50,7 +50,7 @@ namespace LanveVo.repository
                             // one is added after the loop.
                             if (CustNo != "")
                                 Customers.Add(cust);
-                            cust = new model.Customer { SendEmail = true, CustNo = (string)reader["CustNo"], FirstName = reader["FirstName"] as string, LastName = reader["LastName"] as string, EmailAddress = reader["EmailAddress"] as string };
+                            cust = new model.Customer { SendEmail = true, CustNo = c, FirstName = reader["FirstName"] as string, LastName = reader["LastName"] as string, EmailAddress = reader["EmailAddress"] as string };
                             // A customer with no email or an invalid email is loaded but left
                             // unselected.
                             if (cust.EmailAddress == null || !cust.IsValidEmail())

@@ -49,7 +49,7 @@ namespace LanveVo.repository
                         {
                             if (CustNo != "")
                                 Customers.Add(cust);
-                            cust = new model.Customer { SendEmail = true, CustNo = (string)reader["CustNo"], FirstName = reader["FirstName"] as string, LastName = reader["LastName"] as string, EmailAddress = reader["EmailAddress"] as string };
+                            cust = new model.Customer { SendEmail = true, CustNo = c, FirstName = reader["FirstName"] as string, LastName = reader["LastName"] as string, EmailAddress = reader["EmailAddress"] as string };
                             if (cust.EmailAddress == null || !cust.IsValidEmail())
                                 cust.SendEmail = false;
                         }
